@@ -123,7 +123,8 @@ namespace ZwSoft.ZwCAD.EditorInput
             if (options.Keywords.Count > 0)
             {
                 message += " [" + string.Join("/", options.Keywords.Select(k => k.DisplayName)) + "]"
-                    + (options.Keywords.Default == null ? "" : " <" + options.Keywords.Find(options.Keywords.Default) + ">")
+                    + (options.Keywords.Default == null ? "" : " <" + options.Keywords
+                        .First(k => k.GlobalName == options.Keywords.Default).DisplayName + ">")
                     + ": ";
             }
             while (true)

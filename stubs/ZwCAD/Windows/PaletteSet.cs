@@ -114,6 +114,8 @@ namespace ZwSoft.ZwCAD.Windows
             _form.Resize += (s, e) => RaiseMoved();
             _form.FormClosing += OnFormClosing;
             _form.FormClosed += (s, e) => Destroy();
+            // Application.Exit under Mono disposes the window without raising FormClosed.
+            _form.Disposed += (s, e) => Destroy();
             _ready = true;
         }
 
@@ -145,7 +147,12 @@ namespace ZwSoft.ZwCAD.Windows
         public Size Size
         {
             get { return _form.Size; }
-            set { _form.Size = value; }
+            set
+            {
+                // Kept no smaller than MinimumSize, which Mono does not enforce on its own.
+                var min = _form.MinimumSize;
+                _form.Size = new Size(Math.Max(value.Width, min.Width), Math.Max(value.Height, min.Height));
+            }
         }
 
         public bool Visible
