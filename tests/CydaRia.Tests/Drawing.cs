@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using CydaRia.Base;
 using ZwSoft.ZwCAD.ApplicationServices;
 using ZwSoft.ZwCAD.DatabaseServices;
@@ -76,6 +77,17 @@ namespace CydaRia.Tests
                 tr.Commit();
             }
             return entities[0].ObjectId;
+        }
+
+        /// <summary>Binds the entities into one sign, as part 1 does, and gives its group.</summary>
+        public Group Bind(params Entity[] members)
+        {
+            using (Transaction tr = Start())
+            {
+                new CydaRia.Marking.Signs.GroupSignBinder().Bind(tr, Db, members.Select(m => m.ObjectId));
+                tr.Commit();
+                return (Group)tr.GetObject(members[0].GetPersistentReactorIds()[0], OpenMode.ForRead);
+            }
         }
 
         public Transaction Start()

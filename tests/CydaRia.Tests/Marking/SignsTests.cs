@@ -41,15 +41,6 @@ namespace CydaRia.Tests.Marking
             }
         }
 
-        private static void Bind(Drawing d, params Entity[] members)
-        {
-            using (Transaction tr = d.Start())
-            {
-                new GroupSignBinder().Bind(tr, d.Db, members.Select(m => m.ObjectId));
-                tr.Commit();
-            }
-        }
-
         private static string Values(Drawing d, BlockReference br)
         {
             using (Transaction tr = d.Start())
@@ -86,7 +77,7 @@ namespace CydaRia.Tests.Marking
             {
                 Polyline a = Line(0, 1, 0, 0), b = Line(0, 1, 1, 0), alone = Line(0, 1, 2, 0);
                 d.Add(a, b, alone);
-                Bind(d, a, b);
+                d.Bind(a, b);
                 using (Transaction tr = d.Start())
                 {
                     var binder = new GroupSignBinder();
@@ -187,9 +178,9 @@ namespace CydaRia.Tests.Marking
                 d.Add(a, b, c, alone, untagged);
                 BlockReference description = Description(d, "NAME", "LENGTH", "AREA");
                 BlockReference plain = Description(d, "NAME");
-                Bind(d, a, b, description);
-                Bind(d, untagged, Description(d, "LENGTH"));
-                Bind(d, c, plain);
+                d.Bind(a, b, description);
+                d.Bind(untagged, Description(d, "LENGTH"));
+                d.Bind(c, plain);
                 using (Transaction tr = d.Start())
                 {
                     MarkingSettings settings = MarkingSettings.Load(d.Db, tr);
@@ -214,7 +205,7 @@ namespace CydaRia.Tests.Marking
                 Polyline line = Line(0, 10, 0, 0.5), alone = Line(0, 10, 5, 0.5);
                 d.Add(line, alone);
                 BlockReference description = Description(d, "LENGTH", "AREA");
-                Bind(d, line, description);
+                d.Bind(line, description);
 
                 Stretch(d, line, 20);
                 d.Doc.OnCommandEnded("UNDO");

@@ -94,17 +94,6 @@ namespace CydaRia.Tests.Vertical
             }
         }
 
-        private static Group Bind(Drawing d, params Entity[] members)
-        {
-            using (Transaction tr = d.Start())
-            {
-                new GroupSignBinder().Bind(tr, d.Db, members.Select(m => m.ObjectId));
-                tr.Commit();
-            }
-            using (Transaction tr = d.Start())
-                return (Group)tr.GetObject(members[0].GetPersistentReactorIds()[0], OpenMode.ForRead);
-        }
-
         [Fact]
         public void OppositeSignReplacesTheSideView()
         {
@@ -116,7 +105,7 @@ namespace CydaRia.Tests.Vertical
                 BlockReference other = Part(d, "B-1", "SideView", new Point3d(0, 0, 0));
                 var line = new Line(Point3d.Origin, new Point3d(1, 0, 0));
                 d.Add(line);
-                Group group = Bind(d, side, description, other);
+                Group group = d.Bind(side, description, other);
 
                 d.Answer(side.Handle.ToString(), other.Handle.ToString(), line.Handle.ToString());
                 OppositeSign_cmd.OppositeSign();
@@ -147,7 +136,7 @@ namespace CydaRia.Tests.Vertical
                 BlockReference side = Part(d, "A-7", "SideView", new Point3d(10, 10, 0));
                 BlockReference description = Part(d, "Opis", "Description", new Point3d(12, 10, 0), Drawing.Field("SYMBOL", "A-7"));
                 BlockReference top = Part(d, "Top", "TopView", new Point3d(10, 5, 0));
-                Bind(d, side, description, top);
+                d.Bind(side, description, top);
                 VerticalSign sign = new SignFactory().createSign(side.ObjectId, new VTexts(), null, out Group group);
                 List<Entity> before = ModelSpace(d);
 
