@@ -16,9 +16,12 @@ namespace ZwSoft.ZwCAD.ApplicationServices.Core
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
 
         public static event EventHandler Idle;
+        // Raised by the CAD program as it quits, which the host does not rebuild.
+#pragma warning disable CS0067
         public static event EventHandler QuitWillStart;
         public static event EventHandler BeginQuit;
         public static event EventHandler QuitAborted;
+#pragma warning restore CS0067
 
         public static object GetSystemVariable(string name)
         {
@@ -26,27 +29,10 @@ namespace ZwSoft.ZwCAD.ApplicationServices.Core
             throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput);
         }
 
-        public static void SetSystemVariable(string name, object value)
-        {
-            _variables[name] = value;
-        }
-
         /// <summary>Raised by the host when it waits for input.</summary>
         public static void OnIdle()
         {
             Idle?.Invoke(null, EventArgs.Empty);
-        }
-
-        /// <summary>Raised by the host when it quits.</summary>
-        public static void OnQuit()
-        {
-            QuitWillStart?.Invoke(null, EventArgs.Empty);
-            BeginQuit?.Invoke(null, EventArgs.Empty);
-        }
-
-        internal static void OnQuitAborted()
-        {
-            QuitAborted?.Invoke(null, EventArgs.Empty);
         }
     }
 }
@@ -57,7 +43,6 @@ namespace ZwSoft.ZwCAD.ApplicationServices
     {
         public static DocumentCollection DocumentManager { get { return Core.Application.DocumentManager; } }
         public static object GetSystemVariable(string name) { return Core.Application.GetSystemVariable(name); }
-        public static void SetSystemVariable(string name, object value) { Core.Application.SetSystemVariable(name, value); }
     }
 
     public class DocumentCollectionEventArgs : EventArgs
@@ -89,11 +74,6 @@ namespace ZwSoft.ZwCAD.ApplicationServices
             var db = new Database(false, false);
             db.ReadDwgFile(fileName, System.IO.FileShare.Read, true, "");
             return Created(new Document(db, fileName));
-        }
-
-        public Document Open(string fileName)
-        {
-            return Open(fileName, false);
         }
 
         private Document Created(Document document)

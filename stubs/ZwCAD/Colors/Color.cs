@@ -6,23 +6,17 @@ namespace ZwSoft.ZwCAD.Colors
     [Serializable]
     public class Color
     {
-        private Color(string name, byte red, byte green, byte blue)
+        private Color(string name)
         {
             ColorNameForDisplay = name;
-            Red = red;
-            Green = green;
-            Blue = blue;
         }
 
-        public static Color ByLayer { get; } = new Color("BYLAYER", 0, 0, 0);
+        public static Color ByLayer { get; } = new Color("BYLAYER");
         public string ColorNameForDisplay { get; }
-        public byte Red { get; }
-        public byte Green { get; }
-        public byte Blue { get; }
 
         public static Color FromRgb(byte red, byte green, byte blue)
         {
-            return new Color(red + "," + green + "," + blue, red, green, blue);
+            return new Color(red + "," + green + "," + blue);
         }
 
         public override string ToString() { return ColorNameForDisplay; }
@@ -31,7 +25,5 @@ namespace ZwSoft.ZwCAD.Colors
     [Serializable]
     public struct Transparency
     {
-        public Transparency(byte alpha) { Alpha = alpha; }
-        public byte Alpha { get; }
     }
 }

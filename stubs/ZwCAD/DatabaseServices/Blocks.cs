@@ -215,16 +215,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
     [Serializable]
     public class AttributeDefinition : DBText
     {
-        public AttributeDefinition() { }
-
-        public AttributeDefinition(Point3d position, string text, string tag, string prompt, ObjectId style)
-        {
-            Position = position;
-            TextString = text;
-            Tag = tag;
-            Prompt = prompt;
-        }
-
         public string Tag { get; set; }
         public string Prompt { get; set; }
         public bool Constant { get; set; }
@@ -267,7 +257,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public ContentType ContentType { get; set; } = ContentType.MTextContent;
         public bool EnableLanding { get; set; } = true;
         public bool EnableDogleg { get; set; } = true;
-        public int LeaderCount { get { return _leaders; } }
         public int LeaderLineCount { get { return _lines.Count; } }
 
         public int AddLeader()
@@ -293,7 +282,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public int VerticesCount(int leaderLineIndex) { return _lines[leaderLineIndex].Count; }
         public Point3d GetVertex(int leaderLineIndex, int index) { return _lines[leaderLineIndex][index]; }
         public Point3d GetFirstVertex(int leaderLineIndex) { return _lines[leaderLineIndex][0]; }
-        public Point3d GetLastVertex(int leaderLineIndex) { return _lines[leaderLineIndex].Last(); }
 
         public override void TransformBy(Matrix3d transform)
         {

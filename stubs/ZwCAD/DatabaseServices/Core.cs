@@ -42,7 +42,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public override int GetHashCode() { return _object == null ? 0 : System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(_object); }
         public static bool operator ==(ObjectId a, ObjectId b) { return a.Equals(b); }
         public static bool operator !=(ObjectId a, ObjectId b) { return !a.Equals(b); }
-        public override string ToString() { return "(" + Handle + ")"; }
     }
 
     [Serializable]
@@ -56,7 +55,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public int Count { get { return _ids.Count; } }
         public ObjectId this[int index] { get { return _ids[index]; } }
         public int Add(ObjectId id) { _ids.Add(id); return _ids.Count - 1; }
-        public bool Contains(ObjectId id) { return _ids.Contains(id); }
         public IEnumerator GetEnumerator() { return _ids.GetEnumerator(); }
     }
 
@@ -148,12 +146,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         {
             Modifying();
             if (!_reactors.Contains(id)) _reactors.Add(id);
-        }
-
-        public void RemovePersistentReactor(ObjectId id)
-        {
-            Modifying();
-            _reactors.Remove(id);
         }
 
         public void UpgradeOpen()
@@ -300,7 +292,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
 
         public short TypeCode { get; }
         public object Value { get; }
-        public override string ToString() { return "(" + TypeCode + "," + Value + ")"; }
     }
 
     [Serializable]
@@ -409,7 +400,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             foreach (DBObject obj in _created.Concat(_changed).ToList())
             {
                 obj._writeEnabled = true;
-                Overrule.Close(obj);
+                Overrule.OnClose(obj);
                 obj._writeEnabled = false;
                 obj._newObject = false;
             }

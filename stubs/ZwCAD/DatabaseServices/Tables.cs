@@ -115,8 +115,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         private List<KeyValuePair<string, ObjectId>> _entries = new List<KeyValuePair<string, ObjectId>>();
         private int _anonymous;
 
-        public int Count { get { return _entries.Count(e => !e.Value.IsErased); } }
-
         public bool Contains(string entryName)
         {
             return !Find(entryName).IsNull;
@@ -184,21 +182,13 @@ namespace ZwSoft.ZwCAD.DatabaseServices
     {
         private List<ObjectId> _members = new List<ObjectId>();
 
-        public Group(string description, bool selectable)
-        {
-            Description = description;
-            Selectable = selectable;
-        }
+        public Group(string description, bool selectable) { }
 
+        /// <summary>The key of the group in the group dictionary.</summary>
         public string Name { get; internal set; }
-        public string Description { get; }
-        public bool Selectable { get; }
-        public bool IsAnonymous { get; private set; }
 
-        public void SetAnonymous()
-        {
-            IsAnonymous = true;
-        }
+        /// <summary>Every group here is named by its dictionary key, "*" making an anonymous one.</summary>
+        public void SetAnonymous() { }
 
         public void Append(ObjectId id)
         {
@@ -231,7 +221,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         private List<string> _styles = new List<string>();
         private List<ObjectId> _styleIds = new List<ObjectId>();
 
-        public string Comments { get; set; }
         public int NumDashes { get { return _dashes.Count; } }
         public double DashLengthAt(int index) { return _dashes[index]; }
         public string TextAt(int index) { return _texts[index]; }
@@ -252,11 +241,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
                 int comma = lines[i].IndexOf(',');
                 string lineName = comma < 0 ? lines[i].Substring(1) : lines[i].Substring(1, comma - 1);
                 if (!string.Equals(lineName.Trim(), name, StringComparison.OrdinalIgnoreCase)) continue;
-                var record = new LinetypeTableRecord
-                {
-                    Name = lineName.Trim(),
-                    Comments = comma < 0 ? "" : lines[i].Substring(comma + 1),
-                };
+                var record = new LinetypeTableRecord { Name = lineName.Trim() };
                 record.ParsePattern(lines[i + 1]);
                 return record;
             }

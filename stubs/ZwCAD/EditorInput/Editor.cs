@@ -26,11 +26,6 @@ namespace ZwSoft.ZwCAD.EditorInput
             Console.Out.Write(message);
         }
 
-        public void WriteMessage(string message, params object[] parameter)
-        {
-            Console.Out.Write(string.Format(message, parameter));
-        }
-
         /// <summary>Writes the prompt and reads an answer; null at the end of the input.</summary>
         private string Ask(string message)
         {

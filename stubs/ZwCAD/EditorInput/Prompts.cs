@@ -89,9 +89,6 @@ namespace ZwSoft.ZwCAD.EditorInput
         public string Default { get; set; }
         public int Count { get { return _keywords.Count; } }
 
-        public void Add(string globalName) { Add(globalName, globalName, globalName); }
-        public void Add(string globalName, string localName) { Add(globalName, localName, localName); }
-
         public void Add(string globalName, string localName, string displayName)
         {
             _keywords.Add(new Keyword(globalName, localName, displayName));
@@ -197,7 +194,6 @@ namespace ZwSoft.ZwCAD.EditorInput
 
         private SelectionSet(ObjectId[] ids) { _ids = ids; }
 
-        public int Count { get { return _ids.Length; } }
         public static SelectionSet FromObjectIds(ObjectId[] ids) { return new SelectionSet(ids.ToArray()); }
         public ObjectId[] GetObjectIds() { return _ids.ToArray(); }
     }

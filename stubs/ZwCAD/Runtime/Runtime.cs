@@ -52,7 +52,6 @@ namespace ZwSoft.ZwCAD.Runtime
         }
 
         internal Type Type { get; }
-        public string Name { get { return Type.Name; } }
         public string DxfName { get; }
     }
 
@@ -107,7 +106,7 @@ namespace ZwSoft.ZwCAD.Runtime
             return _xdataApp == null || obj.GetXDataForApplication(_xdataApp) != null;
         }
 
-        internal static void Close(DBObject obj)
+        internal static void OnClose(DBObject obj)
         {
             if (!Overruling) return;
             foreach (var entry in _registered.ToList())
