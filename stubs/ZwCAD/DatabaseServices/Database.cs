@@ -103,7 +103,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public ObjectId Insert(string blockName, Database dataBase, bool preserveSourceDatabase)
         {
             var table = (BlockTable)BlockTableId.Object;
-            table.Modifying();
             var record = new BlockTableRecord { Name = blockName };
             ObjectId id = table.Add(record);
             var source = (BlockTableRecord)dataBase.CurrentSpaceId.Object;
