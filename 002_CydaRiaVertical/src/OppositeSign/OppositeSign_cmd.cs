@@ -25,8 +25,6 @@ namespace CydaRia.Vertical.OppositeSign
 
         private void Run()
         {
-            if (Init() != ErrorStatus.OK)
-                return;
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
 
             PromptEntityOptions peo = new PromptEntityOptions("\n" + texts.get("IDS_OppositeSign_Choice"));
