@@ -42,7 +42,6 @@ namespace ZwSoft.ZwCAD.ApplicationServices
     public static class Application
     {
         public static DocumentCollection DocumentManager { get { return Core.Application.DocumentManager; } }
-        public static object GetSystemVariable(string name) { return Core.Application.GetSystemVariable(name); }
     }
 
     public class DocumentCollectionEventArgs : EventArgs

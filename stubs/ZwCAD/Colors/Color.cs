@@ -6,20 +6,19 @@ namespace ZwSoft.ZwCAD.Colors
     [Serializable]
     public class Color
     {
-        private Color(string name)
-        {
-            ColorNameForDisplay = name;
-        }
+        private readonly byte _red, _green, _blue;
 
-        public static Color ByLayer { get; } = new Color("BYLAYER");
-        public string ColorNameForDisplay { get; }
+        private Color(byte red, byte green, byte blue)
+        {
+            _red = red;
+            _green = green;
+            _blue = blue;
+        }
 
         public static Color FromRgb(byte red, byte green, byte blue)
         {
-            return new Color(red + "," + green + "," + blue);
+            return new Color(red, green, blue);
         }
-
-        public override string ToString() { return ColorNameForDisplay; }
     }
 
     [Serializable]

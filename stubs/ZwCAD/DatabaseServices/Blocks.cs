@@ -8,13 +8,9 @@ using ZwSoft.ZwCAD.Geometry;
 
 namespace ZwSoft.ZwCAD.DatabaseServices
 {
-    public enum AttachmentPoint
-    {
-        TopLeft = 1, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight,
-        BottomLeft, BottomCenter, BottomRight, BaseLeft, BaseCenter, BaseRight,
-    }
+    public enum AttachmentPoint { BaseLeft }
 
-    public enum ContentType { NoneContent, BlockContent, MTextContent, ToleranceContent }
+    public enum ContentType { NoneContent, MTextContent }
 
     [Serializable]
     public class BlockReference : Entity
@@ -86,7 +82,8 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             }
         }
 
-        public override void Explode(DBObjectCollection entitySet)
+        /// <summary>The block's entities, placed by this reference, as new objects outside the database.</summary>
+        public void Explode(DBObjectCollection entitySet)
         {
             Matrix3d transform = BlockTransform;
             foreach (ObjectId id in (BlockTableRecord)_block.Object)
@@ -225,7 +222,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
     public class AttributeReference : DBText
     {
         public string Tag { get; set; }
-        public bool Invisible { get; set; }
         public bool IsMTextAttribute { get { return false; } }
 
         public void UpdateMTextAttribute() { }
@@ -235,7 +231,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         {
             Tag = attributeDefinition.Tag;
             TextString = attributeDefinition.TextString;
-            Invisible = attributeDefinition.Invisible;
             Justify = attributeDefinition.Justify;
             Height = attributeDefinition.Height;
             Rotation = attributeDefinition.Rotation;
@@ -248,9 +243,8 @@ namespace ZwSoft.ZwCAD.DatabaseServices
     [Serializable]
     public class MLeader : Entity
     {
-        // One list of vertices per leader line; the leader each line belongs to.
+        // One list of vertices per leader line.
         private List<List<Point3d>> _lines = new List<List<Point3d>>();
-        private List<int> _lineLeaders = new List<int>();
         private int _leaders;
 
         public ObjectId MLeaderStyle { get; set; }
@@ -269,7 +263,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         {
             Modifying();
             _lines.Add(new List<Point3d>());
-            _lineLeaders.Add(leaderIndex);
             return _lines.Count - 1;
         }
 
@@ -282,12 +275,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public int VerticesCount(int leaderLineIndex) { return _lines[leaderLineIndex].Count; }
         public Point3d GetVertex(int leaderLineIndex, int index) { return _lines[leaderLineIndex][index]; }
         public Point3d GetFirstVertex(int leaderLineIndex) { return _lines[leaderLineIndex][0]; }
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            Modifying();
-            _lines = _lines.Select(l => l.Select(p => p.TransformBy(transform)).ToList()).ToList();
-        }
 
         internal override void OnDatabaseDefaults(Database db)
         {

@@ -10,7 +10,7 @@ using ZwSoft.ZwCAD.Runtime;
 
 namespace ZwSoft.ZwCAD.DatabaseServices
 {
-    public enum OpenMode { ForRead, ForWrite, ForNotify }
+    public enum OpenMode { ForRead, ForWrite }
 
     [Serializable]
     public struct Handle
@@ -58,7 +58,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public IEnumerator GetEnumerator() { return _ids.GetEnumerator(); }
     }
 
-    public class DBObjectCollection : IEnumerable, IDisposable
+    public class DBObjectCollection : IEnumerable
     {
         private readonly List<DBObject> _items = new List<DBObject>();
 
@@ -66,7 +66,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public DBObject this[int index] { get { return _items[index]; } }
         public int Add(DBObject obj) { _items.Add(obj); return _items.Count - 1; }
         public IEnumerator GetEnumerator() { return _items.GetEnumerator(); }
-        public void Dispose() { }
     }
 
     /// <summary>
@@ -90,7 +89,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public ObjectId ObjectId { get { return _database == null ? ObjectId.Null : new ObjectId(this); } }
         public ObjectId Id { get { return ObjectId; } }
         public ObjectId OwnerId { get { return _owner; } }
-        public Handle Handle { get { return new Handle(HandleValue); } }
         public bool IsErased { get { return _erased; } }
         public bool IsWriteEnabled { get { return _writeEnabled; } }
         public bool IsNewObject { get { return _newObject; } }
@@ -256,7 +254,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             set { Modifying(); _layer = value; }
         }
 
-        public Colors.Color Color { get; set; } = Colors.Color.ByLayer;
+        public Colors.Color Color { get; set; }
         public Colors.Transparency Transparency { get; set; }
 
         public void SetDatabaseDefaults(Database db)
@@ -268,9 +266,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         internal virtual void OnDatabaseDefaults(Database db) { }
 
         public virtual void TransformBy(Matrix3d transform) { }
-
-        /// <summary>The entities this one breaks into, as new objects outside the database.</summary>
-        public virtual void Explode(DBObjectCollection entitySet) { }
     }
 
     public enum DxfCode

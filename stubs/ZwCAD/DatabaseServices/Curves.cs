@@ -14,23 +14,11 @@ namespace ZwSoft.ZwCAD.DatabaseServices
     [Serializable]
     public abstract class Curve : Entity
     {
-        public abstract Point3d StartPoint { get; }
-        public abstract Point3d EndPoint { get; }
-        public abstract double StartParam { get; }
-        public abstract double EndParam { get; }
-
         internal static void PlaneAxes(Vector3d normal, out Vector3d xAxis, out Vector3d yAxis)
         {
             Vector3d n = normal.GetNormal();
             xAxis = (Math.Abs(n.X) < 1.0 / 64.0 && Math.Abs(n.Y) < 1.0 / 64.0 ? Vector3d.YAxis : Vector3d.ZAxis).CrossProduct(n).GetNormal();
             yAxis = n.CrossProduct(xAxis).GetNormal();
-        }
-
-        internal static double ScaleOf(Matrix3d transform, out bool mirrors)
-        {
-            Vector3d x = Vector3d.XAxis.TransformBy(transform);
-            mirrors = x.DotProduct(Vector3d.YAxis.TransformBy(transform).CrossProduct(Vector3d.ZAxis.TransformBy(transform))) < 0.0;
-            return x.Length;
         }
 
         internal static double NormalizeAngle(double angle)
@@ -51,17 +39,8 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public Line() { }
         public Line(Point3d pointer1, Point3d pointer2) { _start = pointer1; _end = pointer2; }
 
-        public override Point3d StartPoint { get { return _start; } }
-        public override Point3d EndPoint { get { return _end; } }
-        public override double StartParam { get { return 0.0; } }
-        public override double EndParam { get { return _start.DistanceTo(_end); } }
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            Modifying();
-            _start = _start.TransformBy(transform);
-            _end = _end.TransformBy(transform);
-        }
+        public Point3d StartPoint { get { return _start; } }
+        public Point3d EndPoint { get { return _end; } }
     }
 
     /// <summary>An arc turning counterclockwise about its normal; angles are 0 to 2π.</summary>
@@ -89,35 +68,13 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public double Radius { get { return _radius; } }
         public double StartAngle { get { return _startAngle; } }
         public double EndAngle { get { return _endAngle; } }
-        public override Point3d StartPoint { get { return PointAtAngle(_startAngle); } }
-        public override Point3d EndPoint { get { return PointAtAngle(_endAngle); } }
-        public override double StartParam { get { return _startAngle; } }
-        public override double EndParam { get { return _endAngle < _startAngle ? _endAngle + 2.0 * Math.PI : _endAngle; } }
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            Modifying();
-            Point3d start = StartPoint.TransformBy(transform);
-            Point3d end = EndPoint.TransformBy(transform);
-            _radius *= ScaleOf(transform, out bool mirrors);
-            _center = _center.TransformBy(transform);
-            _normal = _normal.TransformBy(transform).GetNormal();
-            // A mirror reverses the turning sense, so the old end becomes the new start.
-            _startAngle = AngleOf(mirrors ? end : start);
-            _endAngle = AngleOf(mirrors ? start : end);
-        }
+        public Point3d StartPoint { get { return PointAtAngle(_startAngle); } }
+        public Point3d EndPoint { get { return PointAtAngle(_endAngle); } }
 
         private Point3d PointAtAngle(double angle)
         {
             PlaneAxes(_normal, out Vector3d x, out Vector3d y);
             return _center + (x * Math.Cos(angle) + y * Math.Sin(angle)) * _radius;
-        }
-
-        private double AngleOf(Point3d point)
-        {
-            PlaneAxes(_normal, out Vector3d x, out Vector3d y);
-            Vector3d v = point - _center;
-            return NormalizeAngle(Math.Atan2(v.DotProduct(y), v.DotProduct(x)));
         }
     }
 
@@ -125,35 +82,13 @@ namespace ZwSoft.ZwCAD.DatabaseServices
     public class Circle : Curve
     {
         private Point3d _center;
-        private Vector3d _normal = Vector3d.ZAxis;
         private double _radius;
 
         public Circle() { }
-        public Circle(Point3d center, Vector3d normal, double radius) { _center = center; _normal = normal.GetNormal(); _radius = radius; }
+        public Circle(Point3d center, Vector3d normal, double radius) { _center = center; _radius = radius; }
 
         public Point3d Center { get { return _center; } }
         public double Radius { get { return _radius; } }
-
-        public override Point3d StartPoint
-        {
-            get
-            {
-                PlaneAxes(_normal, out Vector3d x, out _);
-                return _center + x * _radius;
-            }
-        }
-
-        public override Point3d EndPoint { get { return StartPoint; } }
-        public override double StartParam { get { return 0.0; } }
-        public override double EndParam { get { return 2.0 * Math.PI; } }
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            Modifying();
-            _radius *= ScaleOf(transform, out bool mirrors);
-            _center = _center.TransformBy(transform);
-            _normal = _normal.TransformBy(transform).GetNormal();
-        }
     }
 
     /// <summary>A lightweight polyline in the XY plane at Elevation; a parameter is index plus fraction.</summary>
@@ -172,10 +107,10 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public double Elevation { get { return _elevation; } set { Modifying(); _elevation = value; } }
         public Vector3d Normal { get { return _normal; } set { Modifying(); _normal = value.GetNormal(); } }
         public double Length { get { return LengthTo(SegmentCount); } }
-        public override Point3d StartPoint { get { return GetPoint3dAt(0); } }
-        public override Point3d EndPoint { get { return GetPoint3dAt(_closed ? 0 : _vertices.Count - 1); } }
-        public override double StartParam { get { return 0.0; } }
-        public override double EndParam { get { return SegmentCount; } }
+        public Point3d StartPoint { get { return GetPoint3dAt(0); } }
+        public Point3d EndPoint { get { return GetPoint3dAt(_closed ? 0 : _vertices.Count - 1); } }
+        public double StartParam { get { return 0.0; } }
+        public double EndParam { get { return SegmentCount; } }
         private int SegmentCount { get { return _vertices.Count < 2 ? 0 : (_closed ? _vertices.Count : _vertices.Count - 1); } }
 
         public void AddVertexAt(int index, Point2d pt, double bulge, double startWidth, double endWidth)
@@ -194,7 +129,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             _vertices[index] = new Vertex(v.Point, bulge, v.StartWidth, v.EndWidth);
         }
 
-        public Point2d GetPoint2dAt(int index) { return VertexAt(index).Point; }
         public Point3d GetPoint3dAt(int index) { return To3d(VertexAt(index).Point); }
         public double GetBulgeAt(int index) { return VertexAt(index).Bulge; }
         public double GetStartWidthAt(int index) { return VertexAt(index).StartWidth; }
@@ -217,8 +151,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public CircularArc2d GetArcSegment2dAt(int index)
         {
             var s = SegmentOf(index, SegmentType.Arc);
-            var reference = new Vector2d((s.Start.X - s.Center.X) / s.Radius, (s.Start.Y - s.Center.Y) / s.Radius);
-            return new CircularArc2d(s.Center, s.Radius, 0.0, Math.Abs(s.Sweep), reference, s.Sweep < 0.0);
+            return new CircularArc2d(s.Radius, 0.0, Math.Abs(s.Sweep));
         }
 
         public double GetParameterAtDistance(double dist)
@@ -292,19 +225,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             var collection = new DBObjectCollection();
             collection.Add(result);
             return collection;
-        }
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            Modifying();
-            double scale = ScaleOf(transform, out bool mirrors);
-            for (int i = 0; i < _vertices.Count; i++)
-            {
-                Vertex v = _vertices[i];
-                Point3d p = To3d(v.Point).TransformBy(transform);
-                _vertices[i] = new Vertex(new Point2d(p.X, p.Y), mirrors ? -v.Bulge : v.Bulge, v.StartWidth * scale, v.EndWidth * scale);
-            }
-            _elevation = new Point3d(0.0, 0.0, _elevation).TransformBy(transform).Z;
         }
 
         private Vertex VertexAt(int index)
@@ -414,20 +334,13 @@ namespace ZwSoft.ZwCAD.DatabaseServices
     public class Polyline3d : Curve, IEnumerable
     {
         private List<PolylineVertex3d> _vertices = new List<PolylineVertex3d>();
-        private bool _closed;
 
         public Polyline3d() { }
 
-        public bool Closed { get { return _closed; } set { Modifying(); _closed = value; } }
-
-        public override Point3d StartPoint { get { return VertexAt(0).Position; } }
-        public override Point3d EndPoint { get { return VertexAt(_closed ? 0 : _vertices.Count - 1).Position; } }
-        public override double StartParam { get { return 0.0; } }
-        public override double EndParam { get { return _vertices.Count < 2 ? 0.0 : (_closed ? _vertices.Count : _vertices.Count - 1); } }
+        public bool Closed { get; }
 
         public ObjectId AppendVertex(PolylineVertex3d vertexToAppend)
         {
-            if (vertexToAppend == null) throw new ArgumentNullException("vertexToAppend");
             Modifying();
             _vertices.Add(vertexToAppend);
             if (Database != null) vertexToAppend.AddToDatabase(Database, this);
@@ -436,22 +349,9 @@ namespace ZwSoft.ZwCAD.DatabaseServices
 
         public IEnumerator GetEnumerator() { return _vertices.Select(v => v.ObjectId).ToList().GetEnumerator(); }
 
-        public override object Clone()
-        {
-            var copy = (Polyline3d)base.Clone();
-            copy._vertices = _vertices.Select(v => (PolylineVertex3d)v.Clone()).ToList();
-            return copy;
-        }
-
         internal override void OnAdded()
         {
             foreach (PolylineVertex3d vertex in _vertices) vertex.AddToDatabase(Database, this);
-        }
-
-        private PolylineVertex3d VertexAt(int index)
-        {
-            if (index < 0 || index >= _vertices.Count) throw new ArgumentOutOfRangeException("index");
-            return _vertices[index];
         }
     }
 

@@ -11,7 +11,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
 {
     public enum DwgVersion { Current }
 
-    public enum DuplicateRecordCloning { Ignore, Replace, MangleName }
+    public enum DuplicateRecordCloning { Ignore }
 
     public class IdMapping { }
 
@@ -38,7 +38,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
                 .SetAt("Standard", new MLeaderStyle { Name = "Standard" });
             var blocks = (BlockTable)BlockTableId.Object;
             CurrentSpaceId = blocks.Add(new BlockTableRecord { Name = BlockTableRecord.ModelSpace });
-            blocks.Add(new BlockTableRecord { Name = BlockTableRecord.PaperSpace });
             Clayer = ((LayerTable)LayerTableId.Object).Add(new LayerTableRecord { Name = "0" });
             var linetypes = (LinetypeTable)LinetypeTableId.Object;
             linetypes.Add(new LinetypeTableRecord { Name = "ByBlock" });
@@ -142,24 +141,17 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             return id;
         }
 
-        /// <summary>Copies objects of this drawing into an owner of another drawing.</summary>
+        /// <summary>Copies entries of this drawing's dictionaries into a dictionary of another drawing.</summary>
         public void WblockCloneObjects(ObjectIdCollection identifiers, ObjectId id, IdMapping mapping,
             DuplicateRecordCloning cloning, bool deferTranslation)
         {
-            DBObject owner = id.Object;
+            var dictionary = (DBDictionary)id.Object;
             foreach (ObjectId sourceId in identifiers)
             {
                 DBObject source = sourceId.Object;
-                if (owner is DBDictionary dictionary)
-                {
-                    string key = ((DBDictionary)source.OwnerId.Object).KeyOf(sourceId);
-                    if (dictionary.Contains(key) && cloning == DuplicateRecordCloning.Ignore) continue;
-                    dictionary.SetAt(key, (DBObject)source.Clone());
-                }
-                else if (owner is BlockTableRecord record)
-                {
-                    record.AppendEntity(CopyEntity((Entity)source));
-                }
+                string key = ((DBDictionary)source.OwnerId.Object).KeyOf(sourceId);
+                if (dictionary.Contains(key) && cloning == DuplicateRecordCloning.Ignore) continue;
+                dictionary.SetAt(key, (DBObject)source.Clone());
             }
         }
 

@@ -11,7 +11,7 @@ using ZwSoft.ZwCAD.Geometry;
 namespace ZwSoft.ZwCAD.DatabaseServices
 {
     [Serializable]
-    public class SymbolTable : DBObject, IEnumerable
+    public class SymbolTable : DBObject
     {
         internal List<ObjectId> _records = new List<ObjectId>();
 
@@ -43,11 +43,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             return _records.FirstOrDefault(id => !id.IsErased
                 && string.Equals(((SymbolTableRecord)id.Object).Name, key, StringComparison.OrdinalIgnoreCase));
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _records.Where(id => !id.IsErased).GetEnumerator();
-        }
     }
 
     [Serializable] public class BlockTable : SymbolTable { }
@@ -69,7 +64,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
     public class BlockTableRecord : SymbolTableRecord, IEnumerable
     {
         public const string ModelSpace = "*Model_Space";
-        public const string PaperSpace = "*Paper_Space";
 
         internal List<ObjectId> _entities = new List<ObjectId>();
         private Point3d _origin;

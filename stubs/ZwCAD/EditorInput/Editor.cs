@@ -50,38 +50,26 @@ namespace ZwSoft.ZwCAD.EditorInput
         }
 
         /// <summary>Reads a point: OK, None on Enter where allowed, Cancel on ESC or the end.</summary>
-        internal PromptPointResult AcquirePoint(string message, bool allowNone, KeywordCollection keywords)
+        internal PromptPointResult AcquirePoint(string message, bool allowNone)
         {
             while (true)
             {
                 string answer = Ask(message);
                 if (answer == null || answer.Equals("ESC", StringComparison.OrdinalIgnoreCase))
-                    return new PromptPointResult(PromptStatus.Cancel, Point3d.Origin, null);
+                    return new PromptPointResult(PromptStatus.Cancel, Point3d.Origin);
                 if (answer.Length == 0)
                 {
-                    if (allowNone) return new PromptPointResult(PromptStatus.None, Point3d.Origin, null);
+                    if (allowNone) return new PromptPointResult(PromptStatus.None, Point3d.Origin);
                     continue;
                 }
-                if (TryPoint(answer, out Point3d point)) return new PromptPointResult(PromptStatus.OK, point, null);
-                string keyword = keywords?.Find(answer);
-                if (keyword != null) return new PromptPointResult(PromptStatus.Keyword, Point3d.Origin, keyword);
-                WriteMessage("\nPoint or option keyword required.");
+                if (TryPoint(answer, out Point3d point)) return new PromptPointResult(PromptStatus.OK, point);
+                WriteMessage("\nPoint required.");
             }
-        }
-
-        public PromptPointResult GetPoint(string message)
-        {
-            return GetPoint(new PromptPointOptions(message));
         }
 
         public PromptPointResult GetPoint(PromptPointOptions options)
         {
-            return AcquirePoint(options.Message, options.AllowNone, options.Keywords);
-        }
-
-        public PromptEntityResult GetEntity(string message)
-        {
-            return GetEntity(new PromptEntityOptions(message));
+            return AcquirePoint(options.Message, options.AllowNone);
         }
 
         /// <summary>Reads the handle of an entity of the drawing.</summary>
@@ -92,11 +80,6 @@ namespace ZwSoft.ZwCAD.EditorInput
                 string answer = Ask(options.Message);
                 if (answer == null || answer.Equals("ESC", StringComparison.OrdinalIgnoreCase))
                     return new PromptEntityResult(PromptStatus.Cancel, ObjectId.Null);
-                if (answer.Length == 0)
-                {
-                    if (options.AllowNone) return new PromptEntityResult(PromptStatus.None, ObjectId.Null);
-                    continue;
-                }
                 if (long.TryParse(answer, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out long handle))
                 {
                     try
@@ -172,11 +155,9 @@ namespace ZwSoft.ZwCAD.EditorInput
         public void Command(params object[] parameter)
         {
             var words = new List<string>();
-            foreach (object item in parameter)
+            foreach (ResultBuffer buffer in parameter)
             {
-                IEnumerable<TypedValue> values = item is ResultBuffer buffer
-                    ? buffer.AsArray() : new[] { new TypedValue(5005, item) };
-                foreach (TypedValue value in values)
+                foreach (TypedValue value in buffer.AsArray())
                 {
                     words.Add(Word(value.Value));
                 }
@@ -192,13 +173,8 @@ namespace ZwSoft.ZwCAD.EditorInput
                     return "<" + string.Join(",", set.GetObjectIds().Select(i => i.Handle.ToString())) + ">";
                 case Point2d p:
                     return p.X.ToString(CultureInfo.InvariantCulture) + "," + p.Y.ToString(CultureInfo.InvariantCulture);
-                case Point3d p:
-                    return p.X.ToString(CultureInfo.InvariantCulture) + "," + p.Y.ToString(CultureInfo.InvariantCulture)
-                        + "," + p.Z.ToString(CultureInfo.InvariantCulture);
-                case string s:
-                    return s.Length == 0 ? "<Enter>" : s;
                 default:
-                    return Convert.ToString(value, CultureInfo.InvariantCulture);
+                    return (string)value == "" ? "<Enter>" : (string)value;
             }
         }
     }

@@ -9,20 +9,14 @@ using ZwSoft.ZwCAD.Geometry;
 
 namespace ZwSoft.ZwCAD.EditorInput
 {
-    public enum PromptStatus { OK, None, Cancel, Error, Keyword, Other }
+    public enum PromptStatus { OK, None, Cancel, Error }
 
     public enum SamplerStatus { OK, NoChange, Cancel }
 
     [Flags]
     public enum UserInputControls
     {
-        GovernedByOrthoMode = 1,
         NullResponseAccepted = 2,
-        DontEchoCancelForCtrlC = 4,
-        DontUpdateLastPoint = 8,
-        NoDwgLimitsChecking = 16,
-        NoZeroResponseAccepted = 32,
-        NoNegativeResponseAccepted = 64,
         Accept3dCoordinates = 128,
     }
 
@@ -40,7 +34,7 @@ namespace ZwSoft.ZwCAD.EditorInput
 
     public class PromptPointResult : PromptResult
     {
-        internal PromptPointResult(PromptStatus status, Point3d value, string keyword) : base(status, keyword)
+        internal PromptPointResult(PromptStatus status, Point3d value) : base(status, null)
         {
             Value = value;
         }
@@ -153,7 +147,7 @@ namespace ZwSoft.ZwCAD.EditorInput
         public PromptPointResult AcquirePoint(JigPromptPointOptions options)
         {
             PromptPointResult result = _editor.AcquirePoint(options.Message,
-                (options.UserInputControls & UserInputControls.NullResponseAccepted) != 0, options.Keywords);
+                (options.UserInputControls & UserInputControls.NullResponseAccepted) != 0);
             LastStatus = result.Status;
             return result;
         }

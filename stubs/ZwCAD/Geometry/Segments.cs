@@ -14,26 +14,19 @@ namespace ZwSoft.ZwCAD.Geometry
         public double Length { get { return EndPoint.DistanceTo(StartPoint); } }
     }
 
-    /// <summary>An arc whose angles run from <see cref="ReferenceVector"/> in its own turning sense.</summary>
+    /// <summary>An arc of a radius, its angles measured from its start in its own turning sense.</summary>
     public class CircularArc2d
     {
-        public CircularArc2d(Point2d center, double radius, double startAngle, double endAngle,
-            Vector2d referenceVector, bool isClockWise)
+        public CircularArc2d(double radius, double startAngle, double endAngle)
         {
-            Center = center;
             Radius = radius;
             StartAngle = startAngle;
             EndAngle = endAngle;
-            ReferenceVector = referenceVector;
-            IsClockWise = isClockWise;
         }
 
-        public Point2d Center { get; }
         public double Radius { get; }
         public double StartAngle { get; }
         public double EndAngle { get; }
-        public Vector2d ReferenceVector { get; }
-        public bool IsClockWise { get; }
     }
 
     /// <summary>A polyline segment: straight, or an arc of sweep 4·atan(bulge), counterclockwise if positive.</summary>

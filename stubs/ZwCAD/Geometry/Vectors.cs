@@ -1,5 +1,5 @@
 // A plain stand-in for the ZwCAD .NET API, not the CAD program's code: points, vectors and
-// transformation matrices. Equality of points and vectors is exact, component by component.
+// transformation matrices. Equality of points is exact, component by component.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,17 +26,6 @@ namespace ZwSoft.ZwCAD.Geometry
         public override bool Equals(object obj) { return obj is Point2d p && _x == p._x && _y == p._y; }
         public override int GetHashCode() { return _x.GetHashCode() ^ (_y.GetHashCode() * 397); }
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0},{1})", _x, _y); }
-    }
-
-    [Serializable]
-    public struct Vector2d
-    {
-        private readonly double _x, _y;
-
-        public Vector2d(double x, double y) { _x = x; _y = y; }
-
-        public double X { get { return _x; } }
-        public double Y { get { return _y; } }
     }
 
     [Serializable]
@@ -106,10 +95,6 @@ namespace ZwSoft.ZwCAD.Geometry
 
         public static Vector3d operator +(Vector3d a, Vector3d b) { return new Vector3d(a._x + b._x, a._y + b._y, a._z + b._z); }
         public static Vector3d operator *(Vector3d v, double factor) { return new Vector3d(v._x * factor, v._y * factor, v._z * factor); }
-
-        public override bool Equals(object obj) { return obj is Vector3d v && _x == v._x && _y == v._y && _z == v._z; }
-        public override int GetHashCode() { return _x.GetHashCode() ^ (_y.GetHashCode() * 397) ^ (_z.GetHashCode() * 7919); }
-        public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0},{1},{2})", _x, _y, _z); }
     }
 
     public class Point3dCollection : IEnumerable<Point3d>
@@ -129,10 +114,6 @@ namespace ZwSoft.ZwCAD.Geometry
 
         public Matrix3d(double[] data)
         {
-            if (data == null || data.Length != 16)
-            {
-                throw new ArgumentException("A Matrix3d needs 16 elements.", "data");
-            }
             _m = (double[])data.Clone();
         }
 
@@ -147,10 +128,6 @@ namespace ZwSoft.ZwCAD.Geometry
         public static Matrix3d Rotation(double angle, Vector3d axis, Point3d center)
         {
             Vector3d u = axis.GetNormal();
-            if (u.Length == 0.0)
-            {
-                throw new ArgumentException("The rotation axis has zero length.", "axis");
-            }
             double c = Math.Cos(angle), s = Math.Sin(angle), k = 1.0 - c;
             double[] r =
             {

@@ -24,10 +24,7 @@ namespace ZwSoft.ZwCAD.Runtime
     {
         public Exception(ErrorStatus errorStatus) : base(errorStatus.ToString())
         {
-            ErrorStatus = errorStatus;
         }
-
-        public ErrorStatus ErrorStatus { get; }
     }
 
     [AttributeUsage(AttributeTargets.Method)]
@@ -61,12 +58,8 @@ namespace ZwSoft.ZwCAD.Runtime
         private static readonly Dictionary<Type, string> _dxfNames = new Dictionary<Type, string>
         {
             { typeof(Polyline), "LWPOLYLINE" },
-            { typeof(Polyline3d), "POLYLINE" },
             { typeof(BlockReference), "INSERT" },
             { typeof(MLeader), "MULTILEADER" },
-            { typeof(AttributeDefinition), "ATTDEF" },
-            { typeof(AttributeReference), "ATTRIB" },
-            { typeof(DBText), "TEXT" },
         };
 
         public static RXClass GetClass(Type type)
@@ -84,9 +77,7 @@ namespace ZwSoft.ZwCAD.Runtime
 
         public static void AddOverrule(RXClass targetClass, Overrule overrule, bool addAtHead)
         {
-            var entry = new KeyValuePair<RXClass, Overrule>(targetClass, overrule);
-            if (addAtHead) _registered.Insert(0, entry);
-            else _registered.Add(entry);
+            _registered.Add(new KeyValuePair<RXClass, Overrule>(targetClass, overrule));
         }
 
         public static void RemoveOverrule(RXClass targetClass, Overrule overrule)

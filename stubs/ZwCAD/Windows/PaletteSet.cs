@@ -26,10 +26,6 @@ namespace ZwSoft.ZwCAD.Windows
         ShowAutoHideButton = 0x2,
         ShowPropertiesMenu = 0x4,
         ShowCloseButton = 0x8,
-        NameEditable = 0x10,
-        Snappable = 0x20,
-        ShowTabForSingle = 0x40,
-        UsePaletteNameAsTitleForSingle = 0x80,
     }
 
     /// <summary>What happened to a palette set, as told by <see cref="PaletteSet.StateChanged"/>.</summary>
@@ -51,48 +47,23 @@ namespace ZwSoft.ZwCAD.Windows
 
     public delegate void PaletteSetStateEventHandler(object sender, PaletteSetStateEventArgs e);
 
-    /// <summary>Where the palette set's window is now, in screen coordinates.</summary>
+    /// <summary>The palette set's window has moved or changed size.</summary>
     public class PaletteSetMoveEventArgs : EventArgs
     {
-        public PaletteSetMoveEventArgs(int x, int y)
-        {
-            X = x;
-            this.y = y;
-        }
-
-        public int X { get; }
-
-        // Spelt in lower case as in the real API.
-        public int y { get; }
     }
 
     public delegate void PaletteSetMoveEventHandler(object sender, PaletteSetMoveEventArgs e);
 
     public delegate void PaletteSetDestroyEventHandler(object sender, EventArgs e);
 
-    /// <summary>One palette (one tab) of a palette set, as returned by <see cref="PaletteSet.Add"/>.</summary>
-    public class Palette
-    {
-        internal Palette(string name, PaletteSet paletteSet)
-        {
-            Name = name;
-            PaletteSet = paletteSet;
-        }
-
-        public string Name { get; set; }
-
-        public PaletteSet PaletteSet { get; }
-    }
-
     /// <summary>
     /// A window of palettes, one tab each. Closing it with its close button only hides it, as a
-    /// CAD palette does; it is destroyed when disposed or when the application exits.
+    /// CAD palette does; it is destroyed when its window is disposed or the application exits.
     /// </summary>
-    public class PaletteSet : IDisposable
+    public class PaletteSet
     {
         private readonly Form _form;
         private readonly TabControl _tabs;
-        private PaletteSetStyles _style;
         private bool _ready;
         private bool _destroyed;
 
@@ -121,17 +92,11 @@ namespace ZwSoft.ZwCAD.Windows
 
         public PaletteSetStyles Style
         {
-            get { return _style; }
-            set
-            {
-                _style = value;
-                _form.ControlBox = (value & PaletteSetStyles.ShowCloseButton) != 0;
-            }
+            set { _form.ControlBox = (value & PaletteSetStyles.ShowCloseButton) != 0; }
         }
 
         public Size MinimumSize
         {
-            get { return _form.MinimumSize; }
             set { _form.MinimumSize = value; }
         }
 
@@ -177,24 +142,17 @@ namespace ZwSoft.ZwCAD.Windows
         public event PaletteSetDestroyEventHandler PaletteSetDestroy;
 
         /// <summary>Adds a tab holding <paramref name="control"/>.</summary>
-        public Palette Add(string name, Control control)
+        public void Add(string name, Control control)
         {
             var page = new TabPage(name);
             page.Controls.Add(control);
             _tabs.TabPages.Add(page);
-            return new Palette(name, this);
         }
 
         /// <summary>Selects the tab at <paramref name="index"/>, in the order the tabs were added.</summary>
         public void Activate(int index)
         {
             _tabs.SelectedIndex = index;
-        }
-
-        public void Dispose()
-        {
-            Destroy();
-            _form.Dispose();
         }
 
         private void OnFormClosing(object sender, FormClosingEventArgs e)
@@ -214,7 +172,7 @@ namespace ZwSoft.ZwCAD.Windows
         private void RaiseMoved()
         {
             if (!_ready || _destroyed) return;
-            PaletteSetMoved?.Invoke(this, new PaletteSetMoveEventArgs(_form.Left, _form.Top));
+            PaletteSetMoved?.Invoke(this, new PaletteSetMoveEventArgs());
         }
 
         private void Destroy()

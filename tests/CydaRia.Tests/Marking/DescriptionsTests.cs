@@ -7,6 +7,7 @@ using CydaRia.Marking.Settings;
 using Xunit;
 using ZwSoft.ZwCAD.DatabaseServices;
 using ZwSoft.ZwCAD.Geometry;
+using ZwSoft.ZwCAD.GraphicsInterface;
 
 namespace CydaRia.Tests.Marking
 {
@@ -68,6 +69,28 @@ namespace CydaRia.Tests.Marking
 
                 d.Answer("0,0", "", "ESC");
                 Assert.Null(placer.Place());
+            }
+        }
+
+        [Fact]
+        public void PreviewDrawsTheBlockAndOnlyItsVisibleFields()
+        {
+            using (var d = new Drawing())
+            using (Transaction tr = d.Start())
+            {
+                var block = new BlockTableRecord { Name = "Opis" };
+                ((BlockTable)tr.GetObject(d.Db.BlockTableId, OpenMode.ForWrite)).Add(block);
+                block.AppendEntity(Drawing.Field("NAME", "P-1"));
+                block.AppendEntity(new AttributeDefinition { Tag = "HIDDEN", Invisible = true });
+                block.AppendEntity(new AttributeDefinition { Tag = "FRAME", Constant = true });
+                var draw = new WorldDraw();
+                new DescriptionPreview(tr, block.ObjectId, 2, new Dictionary<string, string> { { "NAME", "P-7" } })
+                    .Draw(draw, new Point3d(5, 0, 0), 0);
+
+                Assert.Equal(2, draw.Geometry.Drawn.Count);
+                Assert.Equal(new Point3d(5, 0, 0), ((BlockReference)draw.Geometry.Drawn[0]).Position);
+                var name = (AttributeReference)draw.Geometry.Drawn[1];
+                Assert.Equal(new[] { "NAME", "P-7" }, new[] { name.Tag, name.TextString });
             }
         }
 

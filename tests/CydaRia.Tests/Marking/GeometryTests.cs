@@ -56,8 +56,8 @@ namespace CydaRia.Tests.Marking
 
             Polyline left = CurveConverter.OffsetToSide(path, 1);
             Polyline right = CurveConverter.OffsetToSide(path, -1);
-            Assert.Equal(new Point2d(0, 1), left.GetPoint2dAt(0));
-            Assert.Equal(new Point2d(0, -1), right.GetPoint2dAt(0));
+            Assert.Equal(new Point3d(0, 1, 0), left.GetPoint3dAt(0));
+            Assert.Equal(new Point3d(0, -1, 0), right.GetPoint3dAt(0));
             Assert.Equal(1, CurveConverter.SideOf(path, left));
             Assert.Equal(4, left.GetArcSegment2dAt(1).Radius, 9);
         }

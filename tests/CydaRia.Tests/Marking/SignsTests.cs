@@ -107,7 +107,7 @@ namespace CydaRia.Tests.Marking
                 Assert.Equal("I_LINIE", layers.Ensure(d.Db, tr, "Istniejace", SignItem.Line));
                 ObjectId layer = LayerService.EnsureLayer(d.Db, tr, "I_LINIE");
                 Assert.Equal(layer, LayerService.EnsureLayer(d.Db, tr, "I_LINIE"));
-                Assert.Equal(2, ((LayerTable)tr.GetObject(d.Db.LayerTableId, OpenMode.ForRead)).Cast<ObjectId>().Count());
+                Assert.True(((LayerTable)tr.GetObject(d.Db.LayerTableId, OpenMode.ForRead)).Has("I_LINIE"));
             }
         }
 
@@ -138,10 +138,10 @@ namespace CydaRia.Tests.Marking
 
                     CurveAxis axis = CurveAxis.FromPoints(Point3d.Origin, new Point3d(20, 0, 0));
                     Assert.True(NeighborExtender.Extend(tr, found[0].End, axis, 15));
-                    Assert.Equal(new Point2d(15, 1), straight.GetPoint2dAt(1));
+                    Assert.Equal(new Point3d(15, 1, 0), straight.GetPoint3dAt(1));
                     Assert.False(NeighborExtender.Extend(tr, new NeighborEnd(straight.ObjectId, false, straight.EndPoint), axis, 15));
                     Assert.True(NeighborExtender.Extend(tr, new NeighborEnd(arc.ObjectId, false, arc.EndPoint), axis, 15));
-                    Assert.Equal(new Point2d(15, -5), arc.GetPoint2dAt(3));
+                    Assert.Equal(new Point3d(15, -5, 0), arc.GetPoint3dAt(3));
                 }
             }
         }
@@ -223,7 +223,7 @@ namespace CydaRia.Tests.Marking
         {
             using (Transaction tr = d.Start())
             {
-                ((Polyline)tr.GetObject(pl.ObjectId, OpenMode.ForWrite)).SetPointAt(1, new Point2d(x, pl.GetPoint2dAt(1).Y));
+                ((Polyline)tr.GetObject(pl.ObjectId, OpenMode.ForWrite)).SetPointAt(1, new Point2d(x, pl.GetPoint3dAt(1).Y));
                 tr.Commit();
             }
         }

@@ -49,7 +49,7 @@ namespace CydaRia.Tests.Vertical
                 var road = (Polyline)ModelSpace(d).Single();
                 Assert.Equal(3, road.NumberOfVertices);
                 Assert.Equal(width, road.GetStartWidthAt(1), 9);
-                string handle = road.Handle.ToString();
+                string handle = road.ObjectId.Handle.ToString();
                 Assert.Contains("Command: _FILLET r " + radius + " _FILLET p <" + handle + ">", d.Output.ToString());
                 Assert.Contains("Command: _OFFSET " + offset + " <" + handle + "> i -10,0 10,0 <Enter> <Enter> _ERASE <"
                     + handle + "> <Enter>", d.Output.ToString());
@@ -107,7 +107,7 @@ namespace CydaRia.Tests.Vertical
                 d.Add(line);
                 Group group = d.Bind(side, description, other);
 
-                d.Answer(side.Handle.ToString(), other.Handle.ToString(), line.Handle.ToString());
+                d.Answer(side.ObjectId.Handle.ToString(), other.ObjectId.Handle.ToString(), line.ObjectId.Handle.ToString());
                 OppositeSign_cmd.OppositeSign();
                 OppositeSign_cmd.OppositeSign();
                 OppositeSign_cmd.OppositeSign();
