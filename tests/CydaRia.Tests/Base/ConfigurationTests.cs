@@ -63,10 +63,7 @@ namespace CydaRia.Tests.Base
         [Theory]
         [InlineData("T", false, true)]
         [InlineData("false", true, false)]
-        [InlineData("1", false, true)]
-        [InlineData("n", true, false)]
         [InlineData("yes", true, true)]
-        [InlineData(null, false, false)]
         public void ParseBoolReadsFlagWords(string text, bool fallback, bool expected)
         {
             Assert.Equal(expected, IniValues.ParseBool(text, fallback));

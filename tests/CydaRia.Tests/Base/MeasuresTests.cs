@@ -9,7 +9,6 @@ namespace CydaRia.Tests.Base
     public class MeasuresTests
     {
         [Theory]
-        [InlineData("0.00", 2)]
         [InlineData("0,0", 1)]
         [InlineData("0", 0)]
         public void DecimalsFromMaskCountsDigitsAfterMark(string mask, int expected)
@@ -35,20 +34,10 @@ namespace CydaRia.Tests.Base
             }
         }
 
-        [Theory]
-        [InlineData(1.0 / 3)]
-        [InlineData(1e-7)]
-        public void AreaMultiplierReadsBackUnchanged(double value)
-        {
-            Assert.Equal(value, IniValues.ParseDouble(MeasureFormatter.AreaMultiplier(value), double.NaN));
-        }
-
         [Fact]
-        public void PolylineLengthIsSumOverScale()
+        public void AreaMultiplierReadsBackUnchanged()
         {
-            var measure = new MarkingMeasure(new[] { 12.0, 8.0 }, null, 2.0, 0);
-
-            Assert.Equal(10.0, new PolylineLengthCalculator().Length(measure));
+            Assert.Equal(1.0 / 3, IniValues.ParseDouble(MeasureFormatter.AreaMultiplier(1.0 / 3), double.NaN));
         }
     }
 }

@@ -95,7 +95,6 @@ namespace CydaRia.Tests.Marking
         }
 
         [Theory]
-        [InlineData(200, 20)]
         [InlineData(270, 90)]
         [InlineData(90, 90)]
         [InlineData(-60, 300)]

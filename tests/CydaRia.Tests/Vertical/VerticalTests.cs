@@ -106,11 +106,12 @@ namespace CydaRia.Tests.Vertical
                 var line = new Line(Point3d.Origin, new Point3d(1, 0, 0));
                 d.Add(line);
                 Group group = d.Bind(side, description, other);
+                Drawing.Template("Templates/Vertical traffic signs/Mandatory signs/C-2.dwg", new Circle(Point3d.Origin, Vector3d.ZAxis, 1));
+                BlockReference second = Part(d, "C-4", "SideView", new Point3d(30, 0, 0));
+                Group secondGroup = d.Bind(second);
 
-                d.Answer(side.ObjectId.Handle.ToString(), other.ObjectId.Handle.ToString(), line.ObjectId.Handle.ToString());
-                OppositeSign_cmd.OppositeSign();
-                OppositeSign_cmd.OppositeSign();
-                OppositeSign_cmd.OppositeSign();
+                d.Answer(side.ObjectId.Handle.ToString(), other.ObjectId.Handle.ToString(), line.ObjectId.Handle.ToString(), second.ObjectId.Handle.ToString());
+                for (int i = 0; i < 4; i++) OppositeSign_cmd.OppositeSign();
 
                 Assert.True(side.IsErased);
                 BlockReference opposite = ModelSpace(d).OfType<BlockReference>().Single(b => b.Name == "B-22");
@@ -118,6 +119,7 @@ namespace CydaRia.Tests.Vertical
                     new object[] { opposite.Position, opposite.Rotation, opposite.ScaleFactors.X });
                 Assert.Equal(new[] { SignFactory.PartPrefix + "SideView" }, SignXData.ReadTags(opposite));
                 Assert.Contains(opposite.ObjectId, group.GetAllEntityIds());
+                Assert.Contains(ModelSpace(d).OfType<BlockReference>().Single(b => b.Name == "C-2").ObjectId, secondGroup.GetAllEntityIds());
                 using (Transaction tr = d.Start())
                 {
                     Assert.Equal("750", ZWLibrary.BlockReferenceExtensions.GetAttribute(opposite, "SIZE", tr).TextString);
