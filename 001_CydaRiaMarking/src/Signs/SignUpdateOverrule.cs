@@ -24,6 +24,8 @@ namespace CydaRia.Marking.Signs
         /// Single instance, where non-null means the overrule is registered.
         /// </summary>
         private static SignUpdateOverrule _instance;
+        /// <summary>The document-created handler, kept so Unregister can remove it.</summary>
+        private static DocumentCollectionEventHandler _documentCreated;
 
         /// <summary>
         /// A set, so repeated closes of one polyline within a command queue it only once.
@@ -56,7 +58,8 @@ namespace CydaRia.Marking.Signs
                 _instance.Attach(doc);
             }
             // Documents opened later are hooked as they are created.
-            Core.Application.DocumentManager.DocumentCreated += (s, e) => _instance.Attach(e.Document);
+            _documentCreated = (s, e) => _instance.Attach(e.Document);
+            Core.Application.DocumentManager.DocumentCreated += _documentCreated;
         }
 
         public static void Unregister()
@@ -66,6 +69,12 @@ namespace CydaRia.Marking.Signs
                 return;
             }
             Overrule.RemoveOverrule(RXObject.GetClass(typeof(DatabaseServices.Polyline)), _instance);
+            Core.Application.DocumentManager.DocumentCreated -= _documentCreated;
+            foreach (Document doc in Core.Application.DocumentManager)
+            {
+                doc.CommandEnded -= _instance.OnCommandFinished;
+                doc.CommandCancelled -= _instance.OnCommandFinished;
+            }
             _instance = null;
         }
 

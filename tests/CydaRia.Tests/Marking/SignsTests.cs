@@ -216,6 +216,9 @@ namespace CydaRia.Tests.Marking
                 Stretch(d, line, 40);
                 d.Doc.OnCommandEnded("GRIP_STRETCH");
                 Assert.Equal("LENGTH=40.0 AREA=20.00", Values(d, description));
+
+                new MarkingApplication().Terminate();
+                ZwSoft.ZwCAD.ApplicationServices.Application.DocumentManager.Add("");
             }
         }
 
