@@ -117,13 +117,14 @@ namespace CydaRia.Vertical.OppositeSign
         }
         private static void synchronizeAttributes(BlockReference OldBR, BlockReference NewBR, Transaction tr)
         {
-            // Attribute references of the old block are appended to the new reference, so their
-            // values move across without being re-entered.
+            // Copies of the old block's attribute references are appended to the new reference, so
+            // their values move across without being re-entered.
             AttributeCollection atts = OldBR.AttributeCollection;
             for (int i = 0; i < atts.Count; i++)
             {
-                AttributeReference att = (AttributeReference)tr.GetObject(atts[i], OpenMode.ForWrite);
+                AttributeReference att = (AttributeReference)tr.GetObject(atts[i], OpenMode.ForWrite).Clone();
                 ((BlockReference)tr.GetObject(NewBR.Id, OpenMode.ForWrite)).AttributeCollection.AppendAttribute(att);
+                tr.AddNewlyCreatedDBObject(att, true);
             }
         }
     }

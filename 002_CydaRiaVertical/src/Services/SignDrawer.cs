@@ -51,9 +51,9 @@ namespace CydaRia.Vertical.Services
                 position = (trr.GetObject(endsIds[0], OpenMode.ForRead) as BlockReference).Position;
 
                 btrTemp.Origin = position;
-                // The reference is placed at the origin because the block origin was set to the
-                // first side view position, so the bundle first shows up where it already was.
-                br = new BlockReference(Point3d.Origin, btrTemp.ObjectId);
+                // The reference is placed at the block origin, the first side view position, so
+                // the bundle first shows up where it already was.
+                br = new BlockReference(position, btrTemp.ObjectId);
                 new ZWLibrary.BlockInserter(br, space, trr).Insert();
 
                 if (!new ZWLibrary.JigMover(br).Evaluate())

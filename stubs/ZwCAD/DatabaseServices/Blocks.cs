@@ -152,19 +152,15 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public int Count { get { return _owner._attributes.Count; } }
         public ObjectId this[int index] { get { return _owner._attributes[index]; } }
 
-        /// <summary>Appends an attribute; one of another reference changes owner.</summary>
+        /// <summary>Appends a new attribute; one already in a database is refused.</summary>
         public ObjectId AppendAttribute(AttributeReference attribute)
         {
+            if (attribute.Database != null)
+            {
+                throw new Runtime.Exception(Runtime.ErrorStatus.AlreadyInDb);
+            }
             _owner.Modifying();
-            if (attribute.Database == null)
-            {
-                attribute.AddToDatabase(_owner.Database, _owner);
-            }
-            else
-            {
-                attribute.Modifying();
-                attribute._owner = _owner.ObjectId;
-            }
+            attribute.AddToDatabase(_owner.Database, _owner);
             _owner._attributes.Add(attribute.ObjectId);
             return attribute.ObjectId;
         }

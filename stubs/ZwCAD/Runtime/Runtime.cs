@@ -18,6 +18,7 @@ namespace ZwSoft.ZwCAD.Runtime
         FileNotFound,
         NoDocument,
         InvalidInput,
+        AlreadyInDb,
     }
 
     public class Exception : System.Exception
