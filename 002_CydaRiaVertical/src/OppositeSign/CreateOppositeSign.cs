@@ -17,9 +17,8 @@ namespace CydaRia.Vertical.OppositeSign
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;
-            VerticalSign znak = new VerticalSign();
             Group newGroup;
-            znak = new SignFactory().createSign(per.ObjectId, texts, null, out newGroup);
+            VerticalSign znak = new SignFactory().createSign(per.ObjectId, texts, null, out newGroup);
             OppositeSign alteregos = new OppositeSign();
             alteregos.InitiateList();
             using (Transaction t = doc.Database.TransactionManager.StartTransaction())
@@ -61,10 +60,9 @@ namespace CydaRia.Vertical.OppositeSign
         private static void alterSideView(string path, BlockReference SV, VerticalSign znak, Group grupaZnaku, string name, string newName, Transaction tr)
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;
-            BlockReference br1 = (BlockReference)tr.GetObject(SV.Id, OpenMode.ForWrite);
             ObjectId newBTR;
 
-            new ZWLibrary.BlockImporter().Import(
+            new BlockImporter().Import(
                 path, doc.Database, tr,
                 out newBTR);
 
@@ -75,10 +73,8 @@ namespace CydaRia.Vertical.OppositeSign
             newSV.Rotation = SV.Rotation;
             newSV.Transparency = SV.Transparency;
             newSV.XData = SV.XData;
-            ZWLibrary.ZWDrawer.Add(newSV, tr);
+            ZWDrawer.Add(newSV, tr);
             synchronizeAttributes(SV, newSV, tr);
-            ObjectIdCollection joinList = new ObjectIdCollection();
-            joinList.Add(newSV.Id);
             // The old side view is erased and the new one appended to the sign's group, so the
             // group stays complete.
             SV.Erase();

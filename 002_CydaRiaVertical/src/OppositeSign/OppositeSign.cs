@@ -31,7 +31,6 @@ namespace CydaRia.Vertical.OppositeSign
 
         private string[] wczytajPlik()
         {
-            var ed = ZwSoft.ZwCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             return System.IO.File.ReadAllLines(CydaRia_App.ConfigsPath + "\\Alteregos.ini");
 
         }
