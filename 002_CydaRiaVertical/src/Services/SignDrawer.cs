@@ -89,7 +89,7 @@ namespace CydaRia.Vertical.Services
                 br.Erase();
                 trr.Commit();
             }
-            foreach (BlockReference i in znak.TopViews)
+            foreach (BlockReference topView in znak.TopViews)
             {
                 MLeader mleader;
                 using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
@@ -102,7 +102,7 @@ namespace CydaRia.Vertical.Services
 
                 using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
                 {
-                    BlockReference copy = (BlockReference)i.Clone();
+                    BlockReference copy = (BlockReference)topView.Clone();
                     copy.Position = mleader.GetFirstVertex(0);
                     joinList.Add(mleader.Id);
                     // The top view starts rotated by 180 degrees before the user sets its final

@@ -43,12 +43,12 @@ namespace CydaRia.Vertical.T6
 
         private T6_cmd() : base(new VTexts()) { }
 
-        private void Run(string v)
+        private void Run(string group)
         {
             // Init must succeed before the texts and settings it prepares can be used.
             if (Init() != ErrorStatus.OK)
                 return;
-            Road.Draw(T6_cfgs.Get(v), texts);
+            Road.Draw(T6_cfgs.Get(group), texts);
         }
     }
 }
